@@ -40,13 +40,12 @@ public static class Example
         return g.m_rings.ToArray();
     }
 
-    public static FVRViveHand Hold(PinnedGrenadeRing ring, string buttons)
+    public static void Hold(PinnedGrenadeRing ring, string buttons)
     {
         ring.m_hand = new GameObject("Hand").AddComponent<FVRViveHand>();
         ring.m_hand.Input.TriggerPressed = buttons == "both" || buttons == "trigger";
         ring.m_hand.Input.GripPressed = buttons == "both" || buttons == "grip";
         ring.m_hand.Input.VelLinearWorld = new Vector3(0f, 0f, 1.5f);
-        return ring.m_hand;
     }
 
     public static void Pull(PinnedGrenadeRing ring, float z)
